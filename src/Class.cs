@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Text.RegularExpressions;
 
 namespace SQLSPMapping
 {
@@ -77,11 +78,10 @@ namespace SQLSPMapping
 		/// </devdoc>
 		internal string CreateSelect(string condicion)
 		{
-			// Plain text replace, so a property name that is a substring of another word is also
-			// replaced.
+			// Whole words only, so a property name inside a longer word is left as it is.
 			string where = condicion;
 			foreach(Parameter p in SelectParameters)
-				where = where.Replace(p.Property,p.ParameterBD);
+				where = Regex.Replace(where,@"\b"+Regex.Escape(p.Property)+@"\b",p.ParameterBD.Replace("$","$$"));
 			// An empty condition still appends " Where ", e.g. "SELECT * FROM T Where ".
 			return querySelect + " Where " + where;
 		}

@@ -35,14 +35,16 @@ namespace SQLSPMapping
 		/// </devdoc>
 		public Persistent(Type type)
 		{
-			// The check and the insert are not locked, so two threads can both load the same type;
-			// the later write wins.
-			if( persistentClass.Contains(type.GUID))
-				cl = (Class)persistentClass[type.GUID];
-			else
+			// The check and the insert are locked together, so each type is loaded by one thread.
+			lock(persistentClass)
 			{
-				Load(cl,type);
-				persistentClass[type.GUID]=cl;
+				if( persistentClass.Contains(type.GUID))
+					cl = (Class)persistentClass[type.GUID];
+				else
+				{
+					Load(cl,type);
+					persistentClass[type.GUID]=cl;
+				}
 			}
 			
 		}

@@ -71,7 +71,9 @@ namespace SQLSPMapping
 		/// </devdoc>
 		public void Commit()
 		{
-			depth--;
+			// Kept at zero, so a Commit after a Rollback leaves the next Begin at depth one.
+			if (depth > 0)
+				depth--;
 			if (depth == 0)
 			{
 				ActiveContext=false;
@@ -91,11 +93,21 @@ namespace SQLSPMapping
 				foreach (IDbTransaction t in SessionContext.Values)
 				{
 					IDbConnection c=t.Connection;
-					t.Commit();
+					// A failed commit rolls back the transactions not yet committed and ends the context.
+					try
+					{
+						t.Commit();
+					}
+					catch
+					{
+						Rollback();
+						throw;
+					}
 					c.Close();
 				}
 				SessionContext.Clear();
-				contexts.Remove(id);
+				lock(contexts)
+					contexts.Remove(id);
 			}
 		}
 		
@@ -106,7 +118,7 @@ namespace SQLSPMapping
 		public void Rollback()
 		{
 			// Rollback at any nesting level discards the whole transaction; later Commits from
-			// outer levels then decrement below zero.
+			// outer levels then find nothing to commit.
 			depth=0;
 			ActiveContext=false;
 
@@ -121,12 +133,15 @@ namespace SQLSPMapping
 				}
 				catch
 				{
-					if (c.State != ConnectionState.Closed) 
+					// A committed transaction has no connection left; a broken one reads Closed but
+					// still holds its pooled session until Close.
+					if (c != null) 
 						c.Close();
 				}
 			}
 			SessionContext.Clear();
-			contexts.Remove(id);
+			lock(contexts)
+				contexts.Remove(id);
 		}
 
 //	   Extract the information of a stored procedure.
@@ -169,7 +184,7 @@ namespace SQLSPMapping
 		
 			Type tipo =	persistente.GetType();
 
-			IDataReader dr;
+			IDataReader dr=null;
 			IDbCommand cmd = con.CreateCommand();
 			cmd.CommandType = CommandType.StoredProcedure;
 			cmd.CommandText = proc.StoreProcedure;
@@ -194,14 +209,19 @@ namespace SQLSPMapping
 			else
 				cmd.Transaction=tx;
 
-			dr = cmd.ExecuteReader();
-			// A reader exception skips Close, leaving the reader and a non-transaction connection
-			// open.
-			ret =  Populate(dr,persistente,proc.OutputParamters);
-			dr.Close();
-
-			if (tx==null)				
-				con.Close();
+			// The reader, and outside a transaction the connection, are closed even when the read fails.
+			try
+			{
+				dr = cmd.ExecuteReader();
+				ret =  Populate(dr,persistente,proc.OutputParamters);
+			}
+			finally
+			{
+				if (dr!=null)
+					dr.Close();
+				if (tx==null)				
+					con.Close();
+			}
 
 			return ret;
 		}
@@ -260,9 +280,15 @@ namespace SQLSPMapping
 				con.Open();
 			else
 				cmd.Transaction=tx;
-			cmd.ExecuteNonQuery();
-			if (tx==null)
-				con.Close();
+			try
+			{
+				cmd.ExecuteNonQuery();
+			}
+			finally
+			{
+				if (tx==null)
+					con.Close();
+			}
 		}
 
 		/*	 Fill a object persistent with datastore contain from the database*/ 
@@ -281,7 +307,16 @@ namespace SQLSPMapping
 				{	
 					PropertyInfo p = tPersistente.GetProperty(pm.Property) ;
 					// verificar si esta el campo en el resultado de la consulta
-					if (dr.GetOrdinal(pm.ParameterBD)!=-1)
+					int ordinal;
+					try
+					{
+						ordinal = dr.GetOrdinal(pm.ParameterBD);
+					}
+					catch (IndexOutOfRangeException)
+					{
+						ordinal = -1;
+					}
+					if (ordinal!=-1)
 					{
 						object  o = dr[pm.ParameterBD];
 						// DBNull columns leave the property at its default value.

@@ -41,7 +41,7 @@ namespace SQLSPMapping.Tests
 
 			Assert.Equal("ClassLevel ClassLevel.Connection class level", Settings((Procedure)c.Methods["Inherited"]));
 			Procedure root = (Procedure)new Persistent(typeof(Customer)).Class.Methods["Add"];
-			Assert.Equal("MySqlConnector MySqlConnector.MySqlConnection Server=localhost;Database=sqlspmapping;User ID=sqlspmapping;Password=sqlspmapping", Settings(root));
+			Assert.Equal("MySqlConnector MySqlConnector.MySqlConnection Server=localhost;Database=sqlspmapping;User ID=sqlspmapping;Password=sqlspmapping;Maximum Pool Size=1", Settings(root));
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using MySqlConnector;
 using Xunit;
 
 namespace SQLSPMapping.Tests
@@ -56,9 +57,33 @@ namespace SQLSPMapping.Tests
 			return null;
 		}
 
+		// Kills the mapping user's other sessions on the server, as a lost connection would end them.
+		private static void KillSessions()
+		{
+			Procedure add = (Procedure)new Persistent(typeof(Customer)).Class.Methods["Add"];
+			using(MySqlConnection con = new MySqlConnection(add.Connection + ";Pooling=false"))
+			{
+				con.Open();
+				MySqlCommand sessions = new MySqlCommand("SELECT id FROM information_schema.processlist WHERE user = SUBSTRING_INDEX(USER(), '@', 1) AND id <> CONNECTION_ID()", con);
+				ArrayList ids = new ArrayList();
+				using(MySqlDataReader dr = sessions.ExecuteReader())
+					while(dr.Read())
+						ids.Add(dr.GetInt64(0));
+				foreach(long id in ids)
+				{
+					MySqlCommand kill = new MySqlCommand("KILL @id", con);
+					kill.Parameters.AddWithValue("@id", id);
+					kill.ExecuteNonQuery();
+				}
+			}
+		}
+
 		[Fact]
 		public void AddStoresTheRowAndListReturnsOneObjectPerRow()
 		{
+			// The mapping allows one pooled connection, so calls that fail must give it back.
+			Assert.ThrowsAny<Exception>(() => Add("", null));
+			Assert.ThrowsAny<Exception>(() => mgr.Execute(new Customer(), "ListNameAsId"));
 			string withEmail = Unique("email"), withoutEmail = Unique("none");
 			Assert.Null(Add(withEmail, "ana@example.org"));
 			Add(withoutEmail, null);
@@ -67,19 +92,44 @@ namespace SQLSPMapping.Tests
 			Assert.Equal("ana@example.org", first.Email);
 			Assert.Null(second.Email);
 			Assert.True(first.Id > 0 && second.Id > first.Id);
+
+			// A mapped column that the result lacks leaves its property unset.
+			Assert.Contains(mgr.Execute(new Customer(), "ListWithoutPhone").ToArray(), o => ((Customer)o).Name == withEmail && ((Customer)o).Email == null);
 		}
 
 		[Fact]
 		public void CommitKeepsTheTransactionsRows()
 		{
-			string first = Unique("commit"), second = Unique("commit");
+			string first = Unique("commit"), second = Unique("commit"), lost = Unique("lost"), again = Unique("again");
 			mgr.BeginTransaction();
 			Add(first, null);
+			// A failed read leaves the transaction's connection usable.
+			Assert.ThrowsAny<Exception>(() => mgr.Execute(new Customer(), "ListNameAsId"));
 			Add(second, null);
 			mgr.CommitTransaction();
 
 			Assert.NotNull(Find(first));
 			Assert.NotNull(Find(second));
+
+			// A Commit that fails ends the transaction, so the thread's next call runs afresh.
+			mgr.BeginTransaction();
+			Add(lost, null);
+			KillSessions();
+			Assert.ThrowsAny<Exception>(() => mgr.CommitTransaction());
+			Assert.Null(Find(lost));
+
+			// After a nested Rollback and the outer Commit, the same context commits its next transaction,
+			// so a later Rollback has nothing left to undo.
+			TransactionContext context = TransactionContext.Get();
+			context.Begin();
+			context.Begin();
+			context.Rollback();
+			context.Commit();
+			context.Begin();
+			Add(again, null);
+			context.Commit();
+			mgr.RollbackTransaction();
+			Assert.NotNull(Find(again));
 		}
 
 		[Fact]
