@@ -57,18 +57,18 @@ namespace SQLSPMapping
 		{
 			// Short class name after the last dot, e.g. "Shop.Model.Order" gives "Order".
 			cl.Name=tipo.FullName.Substring(tipo.FullName.LastIndexOf('.')+1);
-			string spPath = tipo.Assembly.Location  ;
+			string assemblyPath = tipo.Assembly.Location  ;
 			
 			// Namespace path used as XML element nesting, e.g. "Shop.Model" becomes "Shop/Model".
-			string clName = tipo.FullName.Substring(0, tipo.FullName.Length-cl.Name.Length-1);
-			clName = clName.Replace(".","/");
+			string namespacePath = tipo.FullName.Substring(0, tipo.FullName.Length-cl.Name.Length-1);
+			namespacePath = namespacePath.Replace(".","/");
 
 			// The mapping file sits next to the assembly, with the extension swapped, e.g.
 			// "bin/App.dll" gives "bin/App.pers.xml".
-			string mappingPath =spPath.Substring(0,spPath.LastIndexOf('.'))+".pers.xml";
-			string queryClass = "Mapping/" + clName + "/Class[@name='" + cl.Name + "']";
-			string queryProcedures = "Mapping/" + clName + "/Class[@name='" + cl.Name + "']/Procedure";
-			string queryConsult = "Mapping/" + clName + "/Class[@name='" + cl.Name + "']/Select";
+			string mappingPath =assemblyPath.Substring(0,assemblyPath.LastIndexOf('.'))+".pers.xml";
+			string queryClass = "Mapping/" + namespacePath + "/Class[@name='" + cl.Name + "']";
+			string queryProcedures = "Mapping/" + namespacePath + "/Class[@name='" + cl.Name + "']/Procedure";
+			string queryConsult = "Mapping/" + namespacePath + "/Class[@name='" + cl.Name + "']/Select";
 
 			string metodo = "",
 				storeProcedure ="",
