@@ -27,7 +27,7 @@ namespace SQLSPMapping
 		/// </devdoc>
 		public ArrayList Execute(object objPersistente,string metodo)
 		{
-			ArrayList programationResult = null;
+			ArrayList result = null;
 			// Throws ApplicationException when the type has no Persistent attribute.
 			Class c = GetMapClass(objPersistente);
 
@@ -42,8 +42,8 @@ namespace SQLSPMapping
 			{
 				// Procedures with output mappings return a list of new objects; others return
 				// null.
-				if(((Procedure)c.Methods[metodo]).OutputParamters.Count>0)
-					programationResult = context.ExcuteReader(procedure,objPersistente);
+				if(procedure.OutputParamters.Count>0)
+					result = context.ExcuteReader(procedure,objPersistente);
 				else
 					context.Excute(procedure,objPersistente);
 			}
@@ -51,7 +51,7 @@ namespace SQLSPMapping
 			{
 				throw;
 			}
-			return programationResult; 
+			return result; 
 		}		
 
 
