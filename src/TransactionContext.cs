@@ -169,8 +169,8 @@ namespace SQLSPMapping
 			}
 			else
 			{
-				Assembly assembl = Assembly.Load(asblyName);
-				con=(IDbConnection)assembl.CreateInstance(clsName);
+				Assembly assembly = Assembly.Load(asblyName);
+				con=(IDbConnection)assembly.CreateInstance(clsName);
 
 				// Outside a transaction the connection is opened per call and closed afterwards.
 				if(ActiveContext)
@@ -246,8 +246,8 @@ namespace SQLSPMapping
 			}
 			else
 			{
-				Assembly assembl = Assembly.Load(asblyName);
-				con=(IDbConnection)assembl.CreateInstance(clsName);
+				Assembly assembly = Assembly.Load(asblyName);
+				con=(IDbConnection)assembly.CreateInstance(clsName);
 				con.ConnectionString = proc.Connection;
 							
 				if(ActiveContext)
