@@ -320,7 +320,7 @@ namespace SQLSPMapping
 					{
 						object  o = dr[pm.ParameterBD];
 						// DBNull columns leave the property at its default value.
-						if (!(dr[pm.ParameterBD] is DBNull))
+						if (!(o is DBNull))
 							p.SetValue(objetoInstance,Convert.ChangeType(o,p.PropertyType),null);
 					}
 				}
