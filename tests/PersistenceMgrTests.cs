@@ -83,10 +83,10 @@ namespace SQLSPMapping.Tests
 		{
 			// The mapping allows one pooled connection, so calls that fail must give it back.
 			Assert.ThrowsAny<Exception>(() => Add("", null));
-			Assert.ThrowsAny<Exception>(() => mgr.Execute(new Customer(), "ListNameAsId"));
 			string withEmail = Unique("email"), withoutEmail = Unique("none");
 			Assert.Null(Add(withEmail, "ana@example.org"));
 			Add(withoutEmail, null);
+			Assert.ThrowsAny<Exception>(() => mgr.Execute(new Customer(), "ListNameAsId"));
 
 			Customer first = Find(withEmail), second = Find(withoutEmail);
 			Assert.Equal("ana@example.org", first.Email);
